@@ -35,9 +35,10 @@ namespace UnityEngine
 
         internal Vector2 center => (Vector2)transform.position + offset;
 
-        internal bool Overlaps(Collider2D other, Vector2 gap) =>
-            Mathf.Abs(center.x - other.center.x) <= (size.x + other.size.x) / 2 + gap.x &&
-            Mathf.Abs(center.y - other.center.y) <= (size.y + other.size.y) / 2 + gap.y;
+        // Touching counts.
+        internal bool Overlaps(Collider2D other) =>
+            Mathf.Abs(center.x - other.center.x) <= (size.x + other.size.x) / 2 + 0.0001f &&
+            Mathf.Abs(center.y - other.center.y) <= (size.y + other.size.y) / 2 + 0.0001f;
     }
 
     public class Collision2D
@@ -53,7 +54,6 @@ namespace UnityEngine
     public static class Physics2D
     {
         private static readonly Vector2 gravity = new Vector2(0, -9.81f);
-        private static readonly Vector2 touch = new Vector2(0.0001f, 0.0001f);
         private static HashSet<(Collider2D, Collider2D)> overlapping = new HashSet<(Collider2D, Collider2D)>();
 
         // Only the zero direction, the way src/ calls it: the first active box that holds the point.
@@ -76,7 +76,7 @@ namespace UnityEngine
                 {
                     Collider2D a = colliders[i], b = colliders[j];
                     Rigidbody2D bodyA = a.attachedRigidbody, bodyB = b.attachedRigidbody;
-                    if (bodyA == bodyB || !a.gameObject.activeInHierarchy || !b.gameObject.activeInHierarchy || !a.Overlaps(b, touch)) continue;
+                    if (bodyA == bodyB || !a.gameObject.activeInHierarchy || !b.gameObject.activeInHierarchy || !a.Overlaps(b)) continue;
                     now.Add((a, b));
                     if (overlapping.Contains((a, b))) continue;
                     if (a.isTrigger || b.isTrigger) { Tell(a, "OnTriggerEnter2D", b); Tell(b, "OnTriggerEnter2D", a); }
@@ -100,7 +100,7 @@ namespace UnityEngine
                 {
                     float top = floor.center.y + floor.size.y / 2, bottom = own.offset.y - own.size.y / 2;
                     if (Mathf.Abs(to.x + own.offset.x - floor.center.x) < (own.size.x + floor.size.x) / 2 &&
-                        from.y + bottom >= top - touch.y && to.y + bottom < top)
+                        from.y + bottom >= top - 0.0001f && to.y + bottom < top)
                     {
                         to.y = top - bottom;
                         body.velocity.y = 0;
