@@ -80,11 +80,10 @@ namespace UnityEngine
                     now.Add((a, b));
                     if (overlapping.Contains((a, b))) continue;
                     if (a.isTrigger || b.isTrigger) { Tell(a, "OnTriggerEnter2D", b); Tell(b, "OnTriggerEnter2D", a); }
-                    else { Tell(a, "OnCollisionEnter2D", new Collision2D { gameObject = b.gameObject }); Tell(b, "OnCollisionEnter2D", new Collision2D { gameObject = a.gameObject }); }
+                    else Collide(a, b, "OnCollisionEnter2D");
                 }
             foreach ((Collider2D a, Collider2D b) in overlapping)
-                if (!now.Contains((a, b)) && !a.isTrigger && !b.isTrigger)
-                { Tell(a, "OnCollisionExit2D", new Collision2D { gameObject = b.gameObject }); Tell(b, "OnCollisionExit2D", new Collision2D { gameObject = a.gameObject }); }
+                if (!now.Contains((a, b)) && !a.isTrigger && !b.isTrigger) Collide(a, b, "OnCollisionExit2D");
             overlapping = now;
         }
 
@@ -107,6 +106,12 @@ namespace UnityEngine
                     }
                 }
             body.transform.position = new Vector3(to.x, to.y, body.transform.position.z);
+        }
+
+        private static void Collide(Collider2D a, Collider2D b, string message)
+        {
+            Tell(a, message, new Collision2D { gameObject = b.gameObject });
+            Tell(b, message, new Collision2D { gameObject = a.gameObject });
         }
 
         private static void Tell(Collider2D collider, string message, object arg)
