@@ -77,7 +77,7 @@ public static class Escenas
         EnemyController enemy = bicho.AddComponent<EnemyController>();
         enemy.jumpHeight = 3;
         enemy.velocity = 10;
-        enemy.topVelocity = 1;
+        enemy.topVelocity = 0.1f;
         enemy.ghostVelocity = 2;
         enemy.health = 30;
         Objeto("Sprite", 0, 0, bicho.transform).AddComponent<SpriteRenderer>();

@@ -186,6 +186,7 @@ public class EnemyController : MonoBehaviour
                     GhostMode();
 
             }
+            Vector3 previousPos = lastPos;
             lastPos = transform.position;
 
             if (ghostMode && !completed)
@@ -205,7 +206,7 @@ public class EnemyController : MonoBehaviour
                     if (Physics2D.Raycast(transform.position, Vector2.zero, 1).transform != null) moveHorizontallyTo(new Vector2(-transform.position.x, -Mathf.Abs(transform.position.y)), ForceMode2D.Force, 1.5f);
                     // The first move ends once the enemy has dropped more than one unit in a
                     // frame.
-                    if (transform.position.y < lastPos.y - 1)
+                    if (transform.position.y < previousPos.y - 1)
                     {
                         childPlataform = null;
                         firstMove = false;
@@ -222,9 +223,10 @@ public class EnemyController : MonoBehaviour
 
                 else
                 {
-                    // After calcTargetPlataform finds nothing, clean stays false, so
-                    // targetPlataform can still be null in the code below.
+                    // After calcTargetPlataform finds nothing, the enemy waits to turn ghost on the
+                    // next frame.
                     if (clean && targetPlataform == null) calcTargetPlataform();
+                    if (targetPlataform == null) return;
 
 
                     if (transform.position.y > targetPlataform.transform.position.y)
@@ -320,7 +322,7 @@ public class EnemyController : MonoBehaviour
 
 
 
-            if (moveHorizontallyTo(new Vector2(target.transform.position.x, target.transform.position.y), ForceMode2D.Force, 1) > 1)
+            if (moveHorizontallyTo(new Vector2(target.transform.position.x, target.transform.position.y), ForceMode2D.Force, 1) < 1)
 
                 if (childPlataform == null)
                     targetPlataform = null; else childPlataform = null;
@@ -369,8 +371,8 @@ public class EnemyController : MonoBehaviour
 
     private void ToPlataform(GameObject plataform)
     {
-        // The upper bound is exclusive, so this yields 1 or 2 and the fernet branch never runs.
-        if (Random.Range(1, 3) > 2)
+        // The upper bound is exclusive, so this yields 1 to 3 and one push in three goes to the fernet.
+        if (Random.Range(1, 4) > 2)
             moveHorizontallyTo(new Vector2(fernet.transform.position.x, fernet.transform.position.y), ForceMode2D.Force, 2);
         else
             moveHorizontallyTo(new Vector2(plataform.transform.position.x, plataform.transform.position.y), ForceMode2D.Force, 0.5f);
@@ -416,8 +418,6 @@ public class EnemyController : MonoBehaviour
             rb.isKinematic = true;
             completed = true;
             Stick();
-            // Only a solid collision starts drinking; the trigger path used by ghosts sticks
-            // without calling drink.
             StartCoroutine(drink());
 
 
@@ -433,7 +433,7 @@ public class EnemyController : MonoBehaviour
             rb.isKinematic = true;
             completed = true;
             Stick();
-
+            StartCoroutine(drink());
 
         }
     }
@@ -452,7 +452,7 @@ public class EnemyController : MonoBehaviour
             direction.x = 0;
         else
         if (Mathf.Abs(direction.x) > topVelocity * 10 * speed)
-            direction.x = topVelocity * speed * (direction.x > 0 ? 1 : -1);
+            direction.x = topVelocity * 10 * speed * (direction.x > 0 ? 1 : -1);
         // The size is taken before the current velocity is subtracted, so it reflects distance to
         // the point and not the push applied.
         float a = direction.magnitude;
@@ -488,13 +488,13 @@ public class EnemyController : MonoBehaviour
         if (a > ghostVelocity * 1.5 || b > c)
             if (a > b)
             {
-                direction.y = c / direction.x * direction.y * direction.x > 0 ? 1 : -1;
+                direction.y = c / direction.x * direction.y * (direction.x > 0 ? 1 : -1);
                 direction.x = direction.x > 0 ? c : -c;
             }
             else
             if (b > a)
             {
-                direction.x = c / direction.y * direction.x * direction.y > 0 ? 1 : -1;
+                direction.x = c / direction.y * direction.x * (direction.y > 0 ? 1 : -1);
                 direction.y = direction.y > 0 ? c : -c;
             }
             else

@@ -149,6 +149,8 @@ public class GameManager : MonoBehaviour{
             // leader and 0.5 / 1.5 ≈ 0.33 for the trailer.
             controller1.cooldownMultiplier = ((float)controller1.score/controller2.score)*1.5f;
             controller2.cooldownMultiplier = ((float)controller2.score/controller1.score) / 1.5f;
+        } else if(controller1.score == controller2.score){
+            controller2.cooldownMultiplier = controller1.cooldownMultiplier = 1;
         } else {
             controller1.cooldownMultiplier = ((float)controller1.score/controller2.score) / 1.5f;
             controller2.cooldownMultiplier = ((float)controller2.score/controller1.score) * 1.5f;
@@ -318,9 +320,11 @@ public class GameManager : MonoBehaviour{
 
     public void EnemyLavaFallEvent(GameObject enemy){
         EnemyController ec = enemy.GetComponent<EnemyController>();
-        // A lastHitter of 0 means no player hit the enemy, so nobody scores.
+        // A lastHitter of 0 means no player hit the enemy, so nobody scores, but it still leaves the wave.
         if(ec.lastHitter != 0)
             killEnemy(getControllerByID(ec.lastHitter));
+        else if(--currentEnemies < 1 && waveEnemies < 1)
+            endWave();
         activeEnemies.Remove(ec);
     }
     #endregion

@@ -44,6 +44,7 @@ public class JugadorScript : MonoBehaviour {
     private bool onWave = false;
 
     private bool hitPlayer = false;
+    private int stuns = 0;
 
 
     //Handicap Launcher
@@ -152,10 +153,10 @@ public class JugadorScript : MonoBehaviour {
         if (!stuned) {           
             MoverseYGirar();
         }
-        CheckJump();
     }
 
     void Update(){
+        CheckJump();
         CheckForAtackKey();
         CheckWalk();
     }
@@ -187,9 +188,9 @@ public class JugadorScript : MonoBehaviour {
     }
 
     void OnTriggerEnter2D(Collider2D other){
-        // Power hits on players ignore players already hit until the cooldown runs out. && binds
-        // tighter than ||, so enemies are hit only while the power is active.
-        if ((other.CompareTag("Player") && !hitPlayer) || other.CompareTag("bicho") && onWave) {
+        // Power hits on players ignore players already hit until the cooldown runs out; players and
+        // enemies get the power's push only while it is active.
+        if (((other.CompareTag("Player") && !hitPlayer) || other.CompareTag("bicho")) && onWave) {
             if(handicap != Handicap.NoThrowback)
                 other.attachedRigidbody.AddForce ((other.transform.position-transform.position)*fuerzaOnda, ForceMode2D.Impulse);
             
@@ -213,11 +214,13 @@ public class JugadorScript : MonoBehaviour {
     }
     
     IEnumerator Stunt(float time){        
+        stuns++;
         stuned = true;
-        // Uses real time so the stun does not depend on Time.timeScale. Overlapping stuns are not
-        // tracked, so the first to end clears stuned.
+        // Uses real time so the stun does not depend on Time.timeScale. Overlapping stuns are
+        // counted, so stuned clears when the last one ends.
         yield return new WaitForSecondsRealtime (time);
-        stuned = false;
+        if(--stuns == 0)
+            stuned = false;
     }
 
     void CheckForAtackKey(){

@@ -112,8 +112,12 @@ public class JuegoTests
         GameManager manager = Arena();
         FernetController fernet = manager.fernet.GetComponent<FernetController>();
         float liquid = manager.fernetLiquid.transform.localPosition.y;
-        Engine.Run(15);
+        Engine.Run(7);
         EnemyController enemy = Enemies()[0];
+        float spawnX = enemy.transform.position.x;
+        Engine.Run(1);
+        Assert.True(System.Math.Abs(enemy.transform.position.x - spawnX) > 0.3f);
+        Engine.Run(7);
         Assert.True(enemy.completed);
         Assert.Contains(enemy.transform.parent.gameObject, manager.fernetPivots);
         int hp = fernet.getHP();
@@ -131,6 +135,8 @@ public class JuegoTests
         Assert.True(ghost.GetComponent<Collider2D>().isTrigger);
         Engine.Run(6);
         Assert.True(ghost.completed);
+        fernet = manager.fernet.GetComponent<FernetController>();
+        Assert.True(fernet.getHP() < fernet.maxHP);
     }
 
     [Fact]
@@ -225,6 +231,15 @@ public class JuegoTests
         Assert.False(enemy.gameObject.activeSelf);
         Assert.Equal("Puntuación: 0", Hud("score1"));
         Assert.Equal("Puntuación: 1", Hud("score2"));
+
+        // Unhit enemies that fall still leave the wave, which ends after its fifth.
+        for (int spawn = 0; spawn < 3; spawn++)
+        {
+            Engine.Run(7);
+            Enemies()[0].transform.position = new Vector3(10, -3, 0);
+        }
+        Engine.Run(1.5f);
+        Assert.Equal("¡La oleada 2 comenzará en 10 segundos!", Hud("announcer"));
     }
 
     [Fact]
@@ -260,19 +275,17 @@ public class JuegoTests
         Engine.Run(8);
         Assert.Equal(4, one.waveUses);
 
-        // Just after a clock tick: a first hit stuns for 2 s and knocks back, a later one in the same second for 0.7 s.
+        // A punch pushes the other player and stuns it for 0.7 s, the power for 2 s.
         Beside(one, two);
-        Press(KeyCode.Keypad0, 0.1f);
+        Press(KeyCode.Keypad0, 0.5f);
         Assert.True(two.GetComponent<Rigidbody2D>().velocity.x > 0);
-        Engine.Run(1.4f);
+        Assert.True(two.stuned);
+        Engine.Run(0.4f);
+        Assert.False(two.stuned);
+        Beside(one, two);
+        Press(KeyCode.KeypadEnter, 1.5f);
         Assert.True(two.stuned);
         Engine.Run(0.6f);
-        Assert.False(two.stuned);
-        Engine.Run(0.9f);
-        Beside(one, two);
-        Press(KeyCode.Keypad0, 0.35f);
-        Beside(one, two);
-        Press(KeyCode.Keypad0, 1.15f);
         Assert.False(two.stuned);
     }
 
@@ -386,5 +399,25 @@ public class JuegoTests
         manager.plataforms = new List<GameObject> { plataform };
         Engine.Run(7.1f);
         Assert.Equal(ghost, Enemies()[0].ghostMode);
+    }
+
+    // An enemy that drops more than a unit in a frame ends its first move: on the floor beside the bottle it comes to a
+    // stop under its pivot and turns ghost, or leaves the floor's center for the pivot across the bottle.
+    [Theory]
+    [InlineData(0, true)]
+    [InlineData(1, false)]
+    public void EnemyAfterItsFirstMoveCentersOnItsPlataformThenGoesToItsPivot(int pivot, bool ghost)
+    {
+        GameManager manager = Arena();
+        manager.fernetPivots = new List<GameObject> { manager.fernetPivots[pivot] };
+        manager.plataforms = new List<GameObject> { manager.plataforms[0] };
+        Engine.Run(7.1f);
+        EnemyController enemy = Enemies()[0];
+        enemy.transform.position = new Vector3(-1.3f, 5, 0);
+        Engine.Frame();
+        enemy.transform.position = new Vector3(-1.3f, -3, 0);
+        enemy.GetComponent<Rigidbody2D>().velocity = Vector2.zero;
+        Engine.Run(6);
+        Assert.Equal(ghost, enemy.ghostMode);
     }
 }
