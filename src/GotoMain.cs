@@ -3,10 +3,6 @@ using UnityEngine.SceneManagement;
 
 public class GotoMain : MonoBehaviour
 {
-
-    public GotoMain()
-    {
-    }
     public void LoadMain()
     {
         // Loads the scene at build index 0, so the main scene must stay first in the build
