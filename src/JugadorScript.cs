@@ -21,9 +21,9 @@ public class JugadorScript : MonoBehaviour {
     private Rigidbody2D rigid;
     private AudioSource audioS;
     private string stringEjes;
-    private KeyCode punchStringKey;
-    private KeyCode powerStringKey;
-    private KeyCode jumpStringKey; 
+    private KeyCode punchKey;
+    private KeyCode powerKey;
+    private KeyCode jumpKey; 
     private Vector3 startPos;
 
     public GameObject rayCastFloor;
@@ -69,19 +69,19 @@ public class JugadorScript : MonoBehaviour {
         audioS = GetComponent<AudioSource>();
         startPos = transform.position;
         if(numero == 1){
-            punchStringKey = KeyCode.Keypad0;
+            punchKey = KeyCode.Keypad0;
             stringEjes = "Horizontal";
             
-            powerStringKey = KeyCode.KeypadEnter;
-            jumpStringKey = KeyCode.UpArrow;
+            powerKey = KeyCode.KeypadEnter;
+            jumpKey = KeyCode.UpArrow;
             
         } else {
 
-            punchStringKey = KeyCode.V;
+            punchKey = KeyCode.V;
             stringEjes = "Horizontal2";
             
-            powerStringKey = KeyCode.B;
-            jumpStringKey = KeyCode.W;
+            powerKey = KeyCode.B;
+            jumpKey = KeyCode.W;
         }
     }
 
@@ -224,9 +224,9 @@ public class JugadorScript : MonoBehaviour {
     }
 
     void CheckForAtackKey(){
-        if (!stuned && Input.GetKeyDown (punchStringKey)) {
+        if (!stuned && Input.GetKeyDown (punchKey)) {
             Atacar();
-        } else if (!stuned && !onWave && cooldown < 1 && waveUses > 0 && Input.GetKeyDown (powerStringKey)) {
+        } else if (!stuned && !onWave && cooldown < 1 && waveUses > 0 && Input.GetKeyDown (powerKey)) {
             Onda();
         }
     }
@@ -238,7 +238,7 @@ public class JugadorScript : MonoBehaviour {
             RaycastHit2D hit = Physics2D.Raycast (rayCastFloor.transform.position, Vector2.zero, 1);
             if (hit.transform == null)
                 return;
-            if (Input.GetKeyDown (jumpStringKey)) {
+            if (Input.GetKeyDown (jumpKey)) {
 
                 rigid.AddForce (new Vector2 (0, fuerzaSalto), ForceMode2D.Impulse);
 
