@@ -279,7 +279,7 @@ public class GameManager : MonoBehaviour{
             controller.addWaveUse();
         }
 
-        getTextByID(controller.numero).text = "Puntuación: " + controller.score;
+        getScoreByID(controller.numero).text = "Puntuación: " + controller.score;
             
         currentEnemies--;
 
@@ -389,7 +389,7 @@ public class GameManager : MonoBehaviour{
         return id == 1 ? controller1 : controller2;
     }
 
-    private Text getTextByID(int id){
+    private Text getScoreByID(int id){
         return id == 1 ? score1 : score2;
     }
 
