@@ -407,16 +407,16 @@ public class GameManager : MonoBehaviour{
         int spawnPoint = Random.Range(0, enemySpawns.Count) ;
         Vector3 position = enemySpawns[spawnPoint].transform.position;
         GameObject enemy = Instantiate(enemyPrefab, position, Quaternion.identity);
-        EnemyController mOnigote = enemy.GetComponent<EnemyController> ();
-        mOnigote.plataforms = plataforms;
-        mOnigote.fernets = fernetPivots;
+        EnemyController monigote = enemy.GetComponent<EnemyController> ();
+        monigote.plataforms = plataforms;
+        monigote.fernets = fernetPivots;
         // The enemy needs the manager and the target lists before it picks a target below.
-        mOnigote.manager = this;
+        monigote.manager = this;
 
-        mOnigote.chooseFernet();
-        mOnigote.calcTargetPlataform();
+        monigote.chooseFernet();
+        monigote.calcTargetPlataform();
 
-        activeEnemies.Add(mOnigote);  
+        activeEnemies.Add(monigote);  
         enemyCount++;
         currentEnemies++;
         waveEnemies --;
