@@ -299,8 +299,7 @@ public class GameManager : MonoBehaviour{
             killEnemy(controller);
             activeEnemies.Remove(ec);
         } else if(!ec.ghostMode && !ec.completed){
-            Vector3 position = controller.transform.position;
-            ec.throwBack(position, 2.0f);
+            ec.throwBack(controller.transform.position, 2.0f);
         }
     }
 
