@@ -455,7 +455,7 @@ public class EnemyController : MonoBehaviour
             direction.x = topVelocity * 10 * speed * (direction.x > 0 ? 1 : -1);
         // The size is taken before the current velocity is subtracted, so it reflects distance to
         // the point and not the push applied.
-        float a = direction.magnitude;
+        float magnitude = direction.magnitude;
         // Subtracting the current x velocity makes the push steer toward the wanted velocity
         // instead of adding to it.
         direction.x = direction.x - rb.velocity.x;
@@ -465,42 +465,42 @@ public class EnemyController : MonoBehaviour
             spRenderer.flipX = true;
         else
             spRenderer.flipX = false;
-        return a;
+        return magnitude;
     }
     private void moveTo(Vector2 point)
     {
         Vector2 direction = (point - new Vector2(transform.position.x, transform.position.y)) * ghostVelocity;
 
 
-        float a = Mathf.Abs(direction.x);
-        float b = Mathf.Abs(direction.y);
-        float c = ghostVelocity * 1.5f;
+        float absX = Mathf.Abs(direction.x);
+        float absY = Mathf.Abs(direction.y);
+        float maxSpeed = ghostVelocity * 1.5f;
 
         // Close enough on one axis counts as aligned, so ghosts move along the other axis only.
-        if (a < 0.5 && b > 0.5) direction.x = 0;
+        if (absX < 0.5 && absY > 0.5) direction.x = 0;
         else
-        if (a > 0.5 && b < 0.5) direction.y = 0;
+        if (absX > 0.5 && absY < 0.5) direction.y = 0;
 
 
 
 
 
-        if (a > ghostVelocity * 1.5 || b > c)
-            if (a > b)
+        if (absX > maxSpeed || absY > maxSpeed)
+            if (absX > absY)
             {
-                direction.y = c / direction.x * direction.y * (direction.x > 0 ? 1 : -1);
-                direction.x = direction.x > 0 ? c : -c;
+                direction.y = maxSpeed / direction.x * direction.y * (direction.x > 0 ? 1 : -1);
+                direction.x = direction.x > 0 ? maxSpeed : -maxSpeed;
             }
             else
-            if (b > a)
+            if (absY > absX)
             {
-                direction.x = c / direction.y * direction.x * (direction.y > 0 ? 1 : -1);
-                direction.y = direction.y > 0 ? c : -c;
+                direction.x = maxSpeed / direction.y * direction.x * (direction.y > 0 ? 1 : -1);
+                direction.y = direction.y > 0 ? maxSpeed : -maxSpeed;
             }
             else
             {
-                direction.x = direction.x > 0 ? c : -c;
-                direction.y = direction.y > 0 ? c : -c;
+                direction.x = direction.x > 0 ? maxSpeed : -maxSpeed;
+                direction.y = direction.y > 0 ? maxSpeed : -maxSpeed;
 
             }
 
