@@ -46,7 +46,7 @@ public class EnemyController : MonoBehaviour
     private bool forceMode = false;
 
     private int frames = 0;
-    private int frames2 = 0;
+    private int directionFrames = 0;
     private int dir = 0;
     /// <summary>
     /// Returns true only on the hit that takes health from above zero to zero or below; later hits
@@ -150,26 +150,26 @@ public class EnemyController : MonoBehaviour
 
                 if (dir != -1)
                 {
-                    frames2 = 0;
+                    directionFrames = 0;
                     dir = -1;
                 }
-                frames2++;
-                if (frames2 > 5) falling(dir);
+                directionFrames++;
+                if (directionFrames > 5) falling(dir);
             }
             else
             if (lastPos.y < transform.position.y)
             {
                 if (dir != 1)
                 {
-                    frames2 = 0;
+                    directionFrames = 0;
                     dir = 1;
                 }
-                frames2++;
-                if (frames2 > 5) falling(dir);
+                directionFrames++;
+                if (directionFrames > 5) falling(dir);
             }
             else if (dir != 0)
             {
-                frames2 = 0;
+                directionFrames = 0;
                 dir = 0;
             }
 
